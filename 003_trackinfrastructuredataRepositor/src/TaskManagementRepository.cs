@@ -8,7 +8,7 @@ using track.domain.Constants;
 using track.application.Helpers;
 using track.domain.Entities;
 using track.domain.Helpers;
-using track.infrastructure.logging.AppLog;
+using track.infrastructure.logging;
 using track.application.Dtos.GenericObjects;
 
 namespace track.infrastructure.data.Repositories

@@ -1,0 +1,25 @@
+using System;
+
+namespace track.application.Dtos.TaskManagement
+{
+    public class TaskHoursByTaskAndSectorRowDto
+    {
+        public Guid IdTaskManagement { get; set; }
+        public string TaskCode { get; set; }
+        public string Task { get; set; }
+        public string Sector { get; set; }
+        public int SectorNumber { get; set; }
+        public int EmployeeNumber { get; set; }
+        public string Employee { get; set; }
+        public string Machine { get; set; }
+        public string MachineCode { get; set; }
+        public bool Done { get; set; }
+        public int TotalMinutes { get; set; }
+        public string Total { get; set; }
+        public decimal Cost { get; set; }
+        public DateTime? StartDate { get; set; }
+        public DateTime? EndDate { get; set; }
+        public string EmployeesThatStarted { get; set; }
+        public string EmployeesThatFinished { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace track.application.Dtos.TaskManagement
+{
+    public class TaskManagementChildSyncRowDto
+    {
+        public Guid IdTaskManagement { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public string NameDevice { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace track.application.Helpers
+{
+    public static class Conversions
+    {
+        public static int BoolToInt(bool value)
+        {
+            return value ? 1 : 0;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using track.application.Logic;
+
+namespace track.application.Interfaces
+{
+    public interface ILogicContext
+    {
+        CrudService CrudService { get; }
+
+        EmployeeDetails EmployeeDetails { get; }
+
+        ITaskManagementRepository TaskManagementRepository { get; }
+    }
+}
