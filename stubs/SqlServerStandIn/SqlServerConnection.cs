@@ -1,7 +1,8 @@
 // Stand-in for SQL Server, which can't be had on these machines: a connection that runs the T-SQL
 // that track sends on SQLite (Microsoft.Data.Sqlite, on the file its connection string names).
 // It rewrites only what track's SQL uses; SQLite takes [bracketed] names as they are. Guids are
-// kept as lowercase text, as track's SQL writes them.
+// kept as lowercase text, as track's SQL writes them; text and uniqueidentifier columns ignore
+// case, as under SQL Server's usual collation.
 
 using System;
 using System.Collections.Generic;
@@ -67,11 +68,15 @@ namespace stubs.SqlServerStandIn
         private static readonly Regex Call = new Regex(@"\b(DATEDIFF|CONVERT|FORMAT|CAST)\s*\(", Options);
         private static readonly Regex As = new Regex(@"\bAS\b", Options);
         private static readonly Regex Decimal = new Regex(@"^decimal\s*\(\s*\d+\s*,\s*(\d+)\s*\)$", Options);
+        private static readonly Regex CreateTable = new Regex(@"\bCREATE\s+TABLE\b[^;]*", Options);
+        private static readonly Regex TextColumn = new Regex(@"\b(nvarchar\s*\(\s*\d+\s*\)|uniqueidentifier\b)", Options);
 
         public static string ToSqlite(string sql)
         {
             if (sql == null) return null;
             sql = DateFormat.Replace(sql, "");
+            // SQL Server's usual collation compares and sorts text and uniqueidentifiers without regard to case.
+            sql = CreateTable.Replace(sql, table => TextColumn.Replace(table.Value, "$1 COLLATE NOCASE"));
             sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", Options);
             sql = sql.Replace("'True'", "1").Replace("'False'", "0");
             if (Top1.IsMatch(sql))
@@ -110,6 +115,8 @@ namespace stubs.SqlServerStandIn
                     var format = args[1].Replace("yyyy", "%Y").Replace("MM", "%m").Replace("dd", "%d");
                     return $"strftime({format}, {args[0]})";
                 case "CONVERT":
+                    // SQL Server writes a uniqueidentifier as text in capitals.
+                    if (Regex.IsMatch(args[0], @"^nvarchar\s*\(\s*36\s*\)$", Options)) return $"UPPER({args[1]})";
                     if (args.Count < 3) return args[1];
                     if (args[2] == "120") return $"strftime('%Y-%m-%d %H:%M:%S', {args[1]})";
                     // Style 8 of a datetime difference: its time of day, hh:mi:ss.

@@ -103,7 +103,7 @@ namespace track.Tests
             Movement(V4, T2, S1, E2, null, E2, E2, D(5, 8, 0), D(5, 8, 30), false, normal: H(9, 0));
             Movement(V5, T1, S2, null, M2, E2, E2, D(4, 10, 0), D(4, 10, 45), true, true);
             Movement(V6, T1, S2, null, M1, E2, null, D(4, 10, 5), null, true);
-            Clocking(E1, D(4, 8, 0), "T01", false);
+            Clocking(E1, D(4, 8, 0), "t01", false);
             Clocking(E1, D(4, 12, 0), "T02", true);
             Clocking(E1, D(4, 13, 0), "5", false);
             Clocking(E1, D(6, 8, 0), "T01", false);
