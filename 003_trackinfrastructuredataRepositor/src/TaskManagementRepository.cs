@@ -729,8 +729,8 @@ ORDER BY HasTasksToApprove DESC, tm.code ";
                     timeSpan = timeSpan.Subtract(new TimeSpan(item.ExtraHours.Hour, item.ExtraHours.Minute, item.ExtraHours.Second));
                     timeSpan = timeSpan.Subtract(new TimeSpan(item.BreakHours.Hour, item.BreakHours.Minute, item.BreakHours.Second));
                     if (timeSpan.TotalHours < 0) timeSpan = TimeSpan.Zero;
-                    item.NormalHours = new DateTime(2000, 1, 1, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
-                    UpdateTaskManagementMovementNormalHours(item.IdTaskManagementEmployeesOrMachinesMovements, item.NormalHours);
+                    item.NormalHours = new DateTime(2000, 1, 1).Add(timeSpan);
+                    if (item.EndDate > item.StartDate) UpdateTaskManagementMovementNormalHours(item.IdTaskManagementEmployeesOrMachinesMovements, item.NormalHours);
                 }
                 item.StartTime = item.StartDate.ToString("HH:mm");
                 item.EndTime = item.EndDate.ToString("HH:mm");

@@ -177,6 +177,9 @@ namespace track.Tests
                 .Select(m => $"{m.Number}{m.EmployeeName}/{m.Employee} {m.StartTime}-{m.EndTime} n{m.NormalHoursTime} x{m.ExtraHoursTime} b{m.BreakHoursTime} d{m.DriveHoursTime} {m.Observations}|{m.HighlightAsLowNormalHours}");
             Assert.Equal(new[] { "1Ana/Ana 08:00-09:30 n00:45 x00:30 b00:15 d00:00 |True", "2Bruno/Bruno 10:00-10:00 n00:00 x00:00 b00:00 d00:00 |True" }, Rows(T1, true, 4));
             Assert.Equal(H(0, 45), Movement(db, V1).NormalHours);
+            Assert.Null(Movement(db, V3).NormalHours);
+            Assert.Equal("0", repository.UpdateTaskManagementEmployeesOrMachinesMovementsDone(V3, E2, D(4, 12, 30), false));
+            Assert.Equal("n02:30", Rows(T1, true, 4).Last().Split(' ')[2]);
             Assert.Empty(Rows(T1, false, 4));
             Assert.Equal(new[] { "2Bruno/Bruno 08:00-08:30 n09:00 x00:00 b00:00 d00:00 |False" }, Rows(T2, false, 5));
 
