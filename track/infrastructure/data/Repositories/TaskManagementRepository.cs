@@ -26,7 +26,7 @@ namespace track.infrastructure.data.Repositories
         {
             if (idEmployeesList == null || !idEmployeesList.Any()) return new List<EmployeeTaskManagementDto>();
 
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 SELECT et.*
                 FROM EmployeesTaskManagement et
@@ -44,7 +44,7 @@ namespace track.infrastructure.data.Repositories
         {
             if (idEmployeesList == null || !idEmployeesList.Any()) return new List<TaskManagementEmployeeOrMachineMovementDto>();
 
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 SELECT tmemm.*
                 FROM TaskManagementEmployeesOrMachinesMovements tmemm
@@ -84,7 +84,7 @@ namespace track.infrastructure.data.Repositories
 
         public int ApprovePendingTaskMovementsBefore(DateTime date)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 UPDATE Moviments
                 SET approved = 1,
@@ -105,7 +105,7 @@ namespace track.infrastructure.data.Repositories
 
         public int CountPendingTaskMovementsToApprove(Guid employeeId, DateTime date)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 SELECT COUNT(1) AS Count
                 FROM Moviments AS m
@@ -127,7 +127,7 @@ namespace track.infrastructure.data.Repositories
 
         public int UpdateTaskManagementActiveByCreatedAt(bool active, DateTime date)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 UPDATE TaskManagement
                 SET active = @Active,
@@ -140,7 +140,7 @@ namespace track.infrastructure.data.Repositories
 
         public List<EticadataTaskMovementStateModel> GetLastTaskManagementMovementStates(Guid taskId, DateTime date)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 SELECT *
                 FROM (
@@ -168,7 +168,7 @@ namespace track.infrastructure.data.Repositories
 
         public int UpdateTaskManagementSendedEticadata(Guid taskId, bool sendedEticadata)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 UPDATE TaskManagement
                 SET sendedEticadata = @SendedEticadata,
                     updatedAt = @UpdatedAt
@@ -179,7 +179,7 @@ namespace track.infrastructure.data.Repositories
 
         public List<EticadataTaskSectorModel> GetTaskManagementSectorsForEticadata(Guid taskId)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 SELECT tms.idTaskManagement AS IdTaskManagement,
                        tms.idSectors AS IdSectors,
@@ -198,7 +198,7 @@ namespace track.infrastructure.data.Repositories
 
         public decimal GetTaskEmployeesCost(Guid taskId, Guid employeeId)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 SELECT SUM(cost) AS Total
                 FROM (
@@ -219,7 +219,7 @@ namespace track.infrastructure.data.Repositories
 
         public decimal GetTaskMachinesCost(Guid taskId)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 SELECT SUM(cost) AS Total
                 FROM (
@@ -239,7 +239,7 @@ namespace track.infrastructure.data.Repositories
 
         public List<EticadataTaskEmployeeHoursModel> GetTaskEmployeesHours(Guid taskId)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 SELECT tmm.idTaskManagement AS IdTaskManagement,
                        tm.code AS Code,
@@ -261,7 +261,7 @@ namespace track.infrastructure.data.Repositories
 
         public List<EticadataTaskStateUpdateModel> GetTaskManagementUpdatedInLastSector(DateTime date)
         {
-            var strSql = "" + @"
+            var strSql = @"
                 SET DATEFORMAT ymd;
                 SELECT t.*, '' AS Split1, s.codeEticadata AS CodeEticadata
                 FROM Sectors AS s
@@ -551,7 +551,7 @@ namespace track.infrastructure.data.Repositories
         {
             var filters = string.IsNullOrEmpty(sectorIdInClause) ? "" : " AND tm.idSectors in (" + sectorIdInClause + ") ";
             filters += string.IsNullOrEmpty(taskIdInClause) ? "" : " AND tm.idTaskManagement in (" + taskIdInClause + ") ";
-            filters += (onlyOpen ? " AND tm.done = 0 " : "");
+            filters += onlyOpen ? " AND tm.done = 0 " : "";
 
             var strSql = @"SET DATEFORMAT ymd 
             SELECT tm.idTaskManagementEmployeesOrMachinesMovements as IdTaskManagementEmployeesOrMachinesMovements, 
@@ -636,7 +636,7 @@ namespace track.infrastructure.data.Repositories
         public List<TaskMovementEmployeePickDto> GetEmployeesForSectorMovementAdd(Guid idSectors, string departmentIdInClause, bool isAdmin, bool onlyIsData, Guid onlyDataEmployeeId, bool excludeUsersNotAppearOnSectorsAddMovements = false)
         {
             var sectorStr = SqlEsc(idSectors.ToString());
-            var sqlSuper = "2f890c23-f934-4b95-ad6d-8a7cbda52b22";
+            var superEmployeeId = "2f890c23-f934-4b95-ad6d-8a7cbda52b22";
             var filterEmployeesResponsible = !isAdmin && !string.IsNullOrWhiteSpace(departmentIdInClause)
                 ? " AND e.idDepartment IN (" + departmentIdInClause + ") "
                 : "";
@@ -651,7 +651,7 @@ namespace track.infrastructure.data.Repositories
             SELECT DISTINCT e.idEmployees as IdEmployees, e.number as Number, e.name as Name
             FROM Employees e
             LEFT JOIN Users u ON u.deletedAt IS NULL AND u.idEmployees = e.idEmployees
-            WHERE e.deletedAt IS NULL AND e.idEmployees <> '" + sqlSuper + @"' AND e.enable = 1 AND e.typeOfApproval IN (0, 3, 4)
+            WHERE e.deletedAt IS NULL AND e.idEmployees <> '" + superEmployeeId + @"' AND e.enable = 1 AND e.typeOfApproval IN (0, 3, 4)
             " + filterOnlyData + filterEmployeesResponsible + filterNotAppearSectors + @"
             AND (
                 u.idUsers IS NULL 
