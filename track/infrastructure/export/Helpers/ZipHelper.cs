@@ -114,9 +114,9 @@ namespace track.infrastructure.export.Helpers
                             // Existing files are overwritten. Subfolders are not created, so an
                             // entry in a missing folder throws, which ends extraction with false
                             // and keeps the files already written.
-                            using (var streamWriter = File.Create(destinationFile))
+                            using (var destinationStream = File.Create(destinationFile))
                             {
-                                zipStream.CopyTo(streamWriter);
+                                zipStream.CopyTo(destinationStream);
                             }
                         }
 
